@@ -1,0 +1,17 @@
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+
+namespace SelectIdInExcel
+{
+    [Transaction(TransactionMode.Manual)]
+
+    class CmdSubscribeRevitToExcel : IExternalCommand
+    {
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            ExcelUpdater.ToggleSubscriptionRevitToExcel(commandData.Application);
+            return Result.Succeeded;
+        }
+    }
+}
