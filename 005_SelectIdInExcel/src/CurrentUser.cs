@@ -1,4 +1,3 @@
-using Revit;
 using SelectIdInExcel.Utilities;
 using SelectIdInExcel.WebAPI;
 using SelectIdInExcel.WebAPI.Models;

@@ -95,14 +95,14 @@ namespace ExcelTest2
             {
                 if (!(element is FamilyInstance doorWindow)) continue;
 
-                var dw_AjourArea = doorWindow.LookupParameter("AjourArea");
+                var dw_AjourArea = doorWindow.LookupParameter("BelvezoArea");
                 double area;
 
                 if (dw_AjourArea == null)
                 {
                     if (!showWarning)
                     {
-                        TaskDialog.Show("Error", "Could not find AjourArea parameter!\n(Hint: Execute 'Refresh' first, to initialize this parameter.");
+                        TaskDialog.Show("Error", "Could not find BelvezoArea parameter!\n(Hint: Execute 'Refresh' first, to initialize this parameter.");
                         showWarning = true;
                     }
                     howMany++;

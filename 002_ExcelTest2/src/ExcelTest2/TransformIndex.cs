@@ -29,8 +29,8 @@ namespace ExcelTest2
                     }
                     cells[(int)FamilyInstanceIndex.wallId] = famElem.Host.Id.IntegerValue;
                 }
-                // AjourArea
-                Parameter ajourAreaParameter = famElem.LookupParameter("AjourArea");
+                // BelvezoArea (opening area)
+                Parameter ajourAreaParameter = famElem.LookupParameter("BelvezoArea");
                 if (ajourAreaParameter != null) cells[(int)FamilyInstanceIndex.area] = ajourAreaParameter.AsDouble() * 0.09290304;
             }
             return cells;

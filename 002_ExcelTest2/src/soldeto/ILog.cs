@@ -1,0 +1,7 @@
+namespace soldeto
+{
+    public interface ILog
+    {
+        void doLog(string s);
+    }
+}
