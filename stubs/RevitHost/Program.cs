@@ -23,12 +23,24 @@ namespace RevitHost
             var started = new List<IExternalApplication>();
             var manifests = Directory.Exists(folder) ? Directory.GetFiles(folder, "*.addin") : new string[0];
             Console.WriteLine(manifests.Length + " add-in manifest(s) in " + folder);
+            var addinFolders = new List<string>();
+            // An add-in's own dependencies, also those asked for by name (e.g. a resource reader), come from its folder.
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+            {
+                foreach (var dir in addinFolders)
+                {
+                    var dll = Path.Combine(dir, new AssemblyName(e.Name).Name + ".dll");
+                    if (File.Exists(dll)) return Assembly.LoadFrom(dll);
+                }
+                return null;
+            };
             foreach (var manifest in manifests)
                 foreach (var addin in XDocument.Load(manifest).Root.Elements("AddIn"))
                 {
                     if ((string)addin.Attribute("Type") != "Application") continue;
                     var path = Path.Combine(folder, ((string)addin.Element("Assembly") ?? "").Trim()); // relative to the manifest
                     var className = ((string)addin.Element("FullClassName") ?? "").Trim();
+                    addinFolders.Add(Path.GetDirectoryName(path));
                     try
                     {
                         var app = (IExternalApplication)Assembly.LoadFrom(path).CreateInstance(className)
