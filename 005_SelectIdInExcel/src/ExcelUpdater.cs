@@ -321,14 +321,14 @@ namespace SelectIdInExcel
 
                     if (GetActiveWindowClass.IsExcelInFocus() && range !=
                         excSel.get_AddressLocal(Type.Missing, Type.Missing, Excel.XlReferenceStyle.xlA1, Type.Missing, Type.Missing) && activeWb == excelApp.ActiveWorkbook.FullName && ActiveWSheet == excelApp.ActiveWorkbook.ActiveSheet.Name
-                        && !App.ExcelToRevit_linkActive)
+                        && App.ExcelToRevit_linkActive)
                     {
                         excel = true;
                         _event.Raise();
                     }
                     else if (revSel != revitSelection
                         && activeWb == excelApp.ActiveWorkbook.FullName && ActiveWSheet == excelApp.ActiveWorkbook.ActiveSheet.Name
-                        && !App.RevitToExcel_linkActive)
+                        && App.RevitToExcel_linkActive)
                     {
                         excel = false;
                         _event.Raise();
