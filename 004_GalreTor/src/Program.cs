@@ -36,6 +36,11 @@ namespace GalreTor
 
         private static void killOldCommon(string addinPathCommon)
         {
+            if (!Directory.Exists(addinPathCommon))
+            {
+                Log($"no common addin folder: {addinPathCommon}");
+                return;
+            }
             var w = Directory.GetDirectories(addinPathCommon)
                 .Where(d => SupportVersions.Contains(new DirectoryInfo(d).Name))
                 .Where(f => File.Exists(Path.Combine(f, "BelvezoQTO.addin")));
@@ -43,7 +48,14 @@ namespace GalreTor
             {
                 var bad = Path.Combine(version, "BelvezoQTO.addin");
                 Log($"killing old belvezoQto.file. {bad}");
-                File.Delete(bad);
+                try
+                {
+                    File.Delete(bad);
+                }
+                catch (UnauthorizedAccessException ex)
+                {
+                    Log($"can't remove {bad}: {ex.Message}");
+                }
             }
         }
 
@@ -191,8 +203,9 @@ namespace GalreTor
             {
                 var defName = Path.Combine(templatesPath, "Default.xltx");
                 using (Stream destination = File.Create(defName))
+                using (Stream source = Assembly.GetAssembly(typeof(SelectIdInExcel.Properties.Resources)).GetManifestResourceStream(resourceName))
                 {
-                    Assembly.GetAssembly(typeof(SelectIdInExcel.Properties.Resources)).GetManifestResourceStream(resourceName).CopyTo(destination);
+                    source.CopyTo(destination);
                 }
                 Log($"template size: {(new FileInfo(defName)).Length}");
 
@@ -202,8 +215,9 @@ namespace GalreTor
             {
                 var resourceName1 = "SelectIdInExcel.Resources.FloorDefault.xltx";
                 using (Stream destination = File.Create(Path.Combine(templatesPath, "FloorDefault.xltx")))
+                using (Stream source = Assembly.GetAssembly(typeof(SelectIdInExcel.Properties.Resources)).GetManifestResourceStream(resourceName1))
                 {
-                    Assembly.GetAssembly(typeof(SelectIdInExcel.Properties.Resources)).GetManifestResourceStream(resourceName1).CopyTo(destination);
+                    source.CopyTo(destination);
                 }
             }
 
@@ -211,8 +225,9 @@ namespace GalreTor
             {
                 var resourceName1 = "SelectIdInExcel.Resources.WallsDefault.xltx";
                 using (Stream destination = File.Create(Path.Combine(templatesPath, "WallsDefault.xltx")))
+                using (Stream source = Assembly.GetAssembly(typeof(SelectIdInExcel.Properties.Resources)).GetManifestResourceStream(resourceName1))
                 {
-                    Assembly.GetAssembly(typeof(SelectIdInExcel.Properties.Resources)).GetManifestResourceStream(resourceName1).CopyTo(destination);
+                    source.CopyTo(destination);
                 }
             }
         }

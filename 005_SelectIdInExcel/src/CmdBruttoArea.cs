@@ -145,7 +145,7 @@ namespace SelectIdInExcel
                         continue;
                     }
                     double brutto = winPara.AsDouble();
-                    double radOpening = subPara.AsDouble();
+                    double radOpening = val;
                     LogCrap.LogFront.Log.Information(String.Format("adding sqF:{0} to brutto:{1}", radOpening,brutto)); ;
                     brutto = brutto + radOpening;
                     winPara.Set(brutto);
@@ -168,7 +168,7 @@ namespace SelectIdInExcel
             if (host == null) {
                 return;
             }
-            if (host.LookupParameter("Family").AsValueString() != "Basic Wall")
+            if (host.LookupParameter("Family")?.AsValueString() != "Basic Wall")
             {
                 return;
             }

@@ -149,7 +149,7 @@ namespace SelectIdInExcel
                         if (parameter.AsString() == value || parameter.AsValueString() == value) { return true; }
                     }
                 }
-                if (AppSettings.GetSettings().TypeName && elem.get_Parameter(BuiltInParameter.ELEM_TYPE_PARAM).AsValueString() == value) { return true; }
+                if (AppSettings.GetSettings().TypeName && elem.get_Parameter(BuiltInParameter.ELEM_TYPE_PARAM)?.AsValueString() == value) { return true; }
                 Element e1 = doc.GetElement(elem.GetTypeId());
                 if (e1 != null)
                 {
@@ -307,10 +307,6 @@ namespace SelectIdInExcel
                         if (excelApp.Workbooks.Count == 0)
                         {
                             excelApp.Workbooks.Add(Type.Missing).Activate();
-                        }
-                        else
-                        {
-                            excelApp = (Excel.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
                         }
                         excelApp.Visible = true;
 
@@ -485,7 +481,7 @@ namespace SelectIdInExcel
             var typeParams = AppSettings.GetSettings().TypeParameters.Where(e => Regex.IsMatch(value, e.Value, RegexOptions.IgnoreCase)).ToList();
             foreach (var elem1 in typEles)
             {
-                if (AppSettings.GetSettings().TypeName && elem1.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_NAME).AsString() == value)
+                if (AppSettings.GetSettings().TypeName && elem1.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_NAME)?.AsString() == value)
                 {
                     var e = instEles.Where(e1 => e1.GetTypeId().Equals(elem1.Id));
                     typeEleIds.AddRange(e.Select(e1 => e1.Id));

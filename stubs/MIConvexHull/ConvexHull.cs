@@ -33,13 +33,15 @@ namespace MIConvexHull
     public static class ConvexHull
     {
         /// <summary>
-        /// Builds the 3D hull of the vertices. Points within tolerance of a face's plane count as on it. Throws
-        /// ArgumentException when no four points span a volume.
+        /// Builds the 3D hull of the vertices. Points within tolerance of a face's plane count as on it. When no four
+        /// points span a volume there is no hull, and Result is null.
         /// </summary>
         public static ConvexHullResult<TVertex, TFace> Create<TVertex, TFace>(IList<TVertex> vertices, double tolerance)
             where TVertex : IVertex where TFace : ConvexFace<TVertex, TFace>, new()
         {
-            var faces = new HullBuilder(vertices.Select(v => v.Position).ToList(), tolerance).Faces;
+            List<HullBuilder.Face> faces;
+            try { faces = new HullBuilder(vertices.Select(v => v.Position).ToList(), tolerance).Faces; }
+            catch (ArgumentException) { return new ConvexHullResult<TVertex, TFace>(); }
             return new ConvexHullResult<TVertex, TFace>
             {
                 Result = new ConvexHull<TVertex, TFace>
@@ -81,17 +83,17 @@ namespace MIConvexHull
 
             int a = Extreme(new[] { 1.0, 0, 0 });
             var far = Farthest(i => Sub(p[i], p[a]));
-            if (far.length <= tol) throw new ArgumentException(flat);
+            if (!(far.length > tol)) throw new ArgumentException(flat);
             int b = Extreme(far.direction);
 
             var edge = Unit(Sub(p[b], p[a]));
             far = Farthest(i => { var w = Sub(p[i], p[a]); return Sub(w, Scale(edge, Dot(w, edge))); });
-            if (far.length <= tol) throw new ArgumentException(flat);
+            if (!(far.length > tol)) throw new ArgumentException(flat);
             int c = Extreme(far.direction);
 
             var normal = Unit(Cross(Sub(p[b], p[a]), Sub(p[c], p[a])));
             far = Farthest(i => Scale(normal, Dot(Sub(p[i], p[a]), normal)));
-            if (far.length <= tol) throw new ArgumentException(flat);
+            if (!(far.length > tol)) throw new ArgumentException(flat);
             int d = Extreme(far.direction);
 
             inside = Scale(new[] { a, b, c, d }.Aggregate(new double[3], (s, i) => Add(s, p[i])), 0.25);

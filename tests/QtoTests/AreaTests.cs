@@ -28,9 +28,10 @@ namespace QtoTests
         }
 
         [Fact]
-        public void CalcArea_ElementWithoutPoints_IsZero()
+        public void CalcArea_ElementWithoutPointsOrArea_IsZero()
         {
             Assert.Equal(0.0, WindowArea.CalcArea(new GeometryElement(), null));
+            Assert.Equal(0.0, WindowArea.CalcArea(new GeometryElement(Line.CreateBound(XYZ.Zero, new XYZ(5, 1, 2))), null));
             Assert.Equal(0.0, WindowArea.CalcArea(new GeometryElement(new GeometryInstance(new GeometryElement(), Transform.Identity)), null));
         }
 
@@ -41,6 +42,7 @@ namespace QtoTests
             var wall = doc.Add(new Wall(new WallType("Generic 200", 0.5), new Level("Level 1", 0), XYZ.Zero, new XYZ(10, 0, 0), 10));
             var window = doc.Add(new FamilyInstance(new FamilySymbol("Fixed", "4x3", BuiltInCategory.OST_Windows), wall) { Geometry = Pane(1, 3, 4, 3) });
             doc.Add(new Opening(wall) { Geometry = Pane(7, 1, 2, 2) });
+            doc.Add(new Opening(wall.Level) { Geometry = Pane(0, 0, 1, 1) }); // a host without a Family parameter
             var door = doc.Add(new FamilyInstance(new FamilySymbol("Single-Flush", "Blank", BuiltInCategory.OST_Doors), wall) { Geometry = new GeometryElement() });
             return (doc, wall, window, door);
         }

@@ -12,6 +12,7 @@ namespace QtoTests
         public void LogFront_WritesALineIntoTheLogFileUnderTheUserProfile()
         {
             LogCrap.LogFront.Log.Information("a line from the log test");
+            LogCrap.LogFront.Log.Error("an error from the log test", new System.InvalidOperationException("the caught one"));
 
             var logs = Directory.GetFiles(Path.Combine(Dialogs.Home, "SolneZa"), "qto_seri*.log");
             var text = string.Concat(logs.Select(f =>
@@ -20,6 +21,7 @@ namespace QtoTests
                     return reader.ReadToEnd();
             }));
             Assert.Contains("INF] a line from the log test", text);
+            Assert.Contains("ERR] an error from the log test" + System.Environment.NewLine + "System.InvalidOperationException: the caught one", text);
         }
 
         [Fact]

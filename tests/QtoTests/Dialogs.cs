@@ -17,14 +17,15 @@ namespace QtoTests
         public static string Home => Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 
         /// <summary>
-        /// Runs answer on the first shown form of type T, once the dialog's message loop runs.
+        /// Runs answer on the first shown form of type T (with the title, if one is given), once the
+        /// dialog's message loop runs.
         /// </summary>
-        public static void Answer<T>(Action<T> answer) where T : Form
+        public static void Answer<T>(Action<T> answer, string title = null) where T : Form
         {
             var timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
-                var form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                var form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (title == null || f.Text == title));
                 if (form == null) return;
                 timer.Stop();
                 timer.Dispose();

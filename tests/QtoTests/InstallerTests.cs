@@ -141,7 +141,9 @@ namespace QtoTests
         [InlineData("--squirrel-updated")]
         public void GalreTor_Update_RewritesOnlyTheExistingManifests(string arg)
         {
-            Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Autodesk/Revit/Addins"));
+            // No machine-wide Addins folder (Mono: /usr/share/Autodesk/Revit/Addins; the first-run test makes one).
+            var common = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Autodesk/Revit/Addins");
+            if (Directory.Exists(common)) Directory.Delete(common, true);
             File.WriteAllText(Manifest("2020"), "<RevitAddIns><AddIn><Assembly>old</Assembly></AddIn></RevitAddIns>");
 
             GalreTor.Program.Main(arg == null ? new string[0] : new[] { arg });

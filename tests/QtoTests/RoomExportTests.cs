@@ -105,10 +105,25 @@ namespace QtoTests
         public void ExportRooms_TableHoldsRoomsWallsWithNettoAreaAndTheDoorUnderEachRoom()
         {
             var door = AddDoor(shared, DoorArea);
+            door.SetRooms(doc.Phases.Single(p => p.Name == "Existing"), rooms[0].room, rooms[1].room);
 
             var table = Table(f => Dialogs.Click(f, "Yes"));
 
             AssertTable(table, RoomHeight, new[] { door }, DoorArea, DoorArea * M2);
+        }
+
+        [Fact]
+        public void ExportRooms_WallFoundInAnotherOpenDocument_HasThatDocumentsTypeAndLevel()
+        {
+            var linked = new Document("Linked", doc.Application);
+            while (linked.Add(new Level("Unused", 0)).Id.IntegerValue < 1100) { } // ids the host does not use
+            var wall = linked.Add(new Wall(new WallType("Linked 300", 0.984), new Level("Linked level", 0), new XYZ(0, -1, 0), new XYZ(10, -1, 0), WallHeight));
+            rooms[0].room.AddBoundaryLoop(new[] { new BoundarySegment(wall.Id, Line.CreateBound(new XYZ(0, -1, 0), new XYZ(10, -1, 0))) });
+
+            var t = Table(f => Dialogs.Click(f, "Yes"));
+
+            var row = Enumerable.Range(0, t.GetLength(0)).Single(i => Equals(t[i, 1], wall.Id.IntegerValue));
+            Assert.Equal(new object[] { "Linked level", "Linked 300", "Walls" }, new[] { t[row, 2], t[row, 3], t[row, 4] });
         }
 
         [Fact]

@@ -2,6 +2,7 @@
  * Issue 7: the export settings form (InstanceQTOSettings) as CmdInstanceSettings creates it.
  */
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -96,6 +97,38 @@ namespace QtoTests
             Assert.Equal(new[] { "Walls", "P2", "P2 Copy" }, Names());
             Assert.Equal("B False False", AppSettings.GetSettings().ExportToExcelProfiles[0].Parameters
                 .Select(p => $"{p.ParameterName} {p.BIP} {p.Instance}").First());
+        }
+
+        [Fact]
+        public void Profiles_AllDeletedAndSaved_TheFormStillOpens()
+        {
+            Click("deleteSettingsButton");
+            Click("deleteSettingsButton");
+            Click("saveButton");
+            ForgetSettings();
+            Assert.Empty(Names());
+
+            using (var again = new InstanceQTOSettings(uiapp))
+                Assert.Equal("", ((TextBox)typeof(InstanceQTOSettings).GetField("exportNameTextBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(again)).Text);
+        }
+
+        [Fact]
+        public void CopyTemplate_OntoItself_KeepsTheTemplate()
+        {
+            var template = System.IO.Path.Combine(Dialogs.Home, "Own.xltx");
+            System.IO.File.WriteAllText(template, "own template");
+            ((TextBox)My("textBox2")).Text = template;
+            IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(d => new[] { d }.Concat(All(d)));
+            Dialogs.Answer<Form>(save =>
+            {
+                Dialogs.Answer<Form>(overwrite => Dialogs.Click(overwrite, "OK"), "Save");
+                All(save).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.Text == "").Text = template;
+                All(save).OfType<Button>().First(b => b.Text == "Save").PerformClick();
+            }, "Save file:");
+
+            Click("copyTemplateButton");
+
+            Assert.Equal("own template", System.IO.File.ReadAllText(template));
         }
 
         [Fact]

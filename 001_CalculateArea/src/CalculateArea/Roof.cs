@@ -118,8 +118,8 @@ namespace CalculateArea
     public static class WindowArea
     {
         /// <summary>
-        /// Returns 0.0 and logs when the element yields no points; otherwise each step below builds
-        /// a fresh list, so geo is only read.
+        /// Returns 0.0 and logs when the element yields no points, or points that span no area;
+        /// otherwise each step below builds a fresh list, so geo is only read.
         /// </summary>
         public static double CalcArea(GeometryElement geo, Document doc)
         {
@@ -162,6 +162,11 @@ namespace CalculateArea
             }
             extrudedvert = GetUniqXYZ(extrudedvert);
             var hull = GetConvexHull(extrudedvert);
+            if (hull.Vertices.Count == 0)
+            {
+                LogFront.Log.Information("Element's points span no area!");
+                return 0.0;
+            }
 
             //Get 2d convex hull
             extrudedvert.Clear();
@@ -428,7 +433,8 @@ namespace CalculateArea
 
         /// <summary>
         /// Wraps each point as a Vertex and has MIConvexHull build the 3D hull with a tolerance of
-        /// 1e-10; the hull's points and face normals are copied back as XYZ.
+        /// 1e-10; the hull's points and face normals are copied back as XYZ, and none when no
+        /// hull is built.
         /// </summary>
         private static MyConvexHull GetConvexHull(List<XYZ> xyz)
         {
@@ -448,6 +454,12 @@ namespace CalculateArea
                 Vertices = new List<XYZ>()
             };
             var result = MIConvexHull.ConvexHull.Create<Vertex, Face>(vertices, 1e-10);
+            // Result is null when the points span no volume, as for a single line or too few
+            // points; the hull then stays empty.
+            if (result.Result == null)
+            {
+                return hull;
+            }
 
             // result.Result holds the hull; its Points are the corner vertices that CalcArea
             // projects.

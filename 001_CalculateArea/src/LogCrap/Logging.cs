@@ -37,7 +37,7 @@ namespace LogCrap
 
         public void Error(string s, Exception e = null)
         {
-            betterLogger.Error(s, e);
+            betterLogger.Error(e, s);
         }
 
         public void Debug(string s)

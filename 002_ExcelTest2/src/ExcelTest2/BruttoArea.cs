@@ -120,20 +120,26 @@ namespace ExcelTest2
                     try
                     {
                         var FromRoomData = GetRoomData(doorWindow.get_FromRoom((Phase)room));
-                        FromRoomData.Doors.Add(new KeyValuePair<int, object[]>(0, TransformIndex.TransformFamilyInst(doorWindow, doc)));
-                        var openingHostId = doorWindow.Host.Id.IntegerValue;
-                        var result = SubtracktWallArea(FromRoomData, openingHostId, area);
-                        if (!result) howMany++; //if wall not found in room #1, it might be in room #2
+                        if (!FromRoomData.Doors.Any(d => Equals(d.Value[1], doorWindow.Id.IntegerValue))) // once per room, in however many phases
+                        {
+                            FromRoomData.Doors.Add(new KeyValuePair<int, object[]>(0, TransformIndex.TransformFamilyInst(doorWindow, doc)));
+                            var openingHostId = doorWindow.Host.Id.IntegerValue;
+                            var result = SubtracktWallArea(FromRoomData, openingHostId, area);
+                            if (!result) howMany++; //if wall not found in room #1, it might be in room #2
+                        }
                     }
                     catch (Exception ex) { System.Diagnostics.Debug.WriteLine("ex" + ex); }
 
                     try
                     {
                         var ToRoomData = GetRoomData(doorWindow.get_ToRoom((Phase)room));
-                        ToRoomData.Doors.Add(new KeyValuePair<int, object[]>(0, TransformIndex.TransformFamilyInst(doorWindow, doc)));
-                        var openingHostId = doorWindow.Host.Id.IntegerValue;
-                        var result = SubtracktWallArea(ToRoomData, openingHostId, area);
-                        if (!result) howMany++;
+                        if (!ToRoomData.Doors.Any(d => Equals(d.Value[1], doorWindow.Id.IntegerValue))) // once per room, in however many phases
+                        {
+                            ToRoomData.Doors.Add(new KeyValuePair<int, object[]>(0, TransformIndex.TransformFamilyInst(doorWindow, doc)));
+                            var openingHostId = doorWindow.Host.Id.IntegerValue;
+                            var result = SubtracktWallArea(ToRoomData, openingHostId, area);
+                            if (!result) howMany++;
+                        }
                     }
                     catch (Exception ex) { System.Diagnostics.Debug.WriteLine("ex" + ex); }
                 }
@@ -187,8 +193,8 @@ namespace ExcelTest2
             var wall = doc.GetElement(wallId);
             if (wall!=null)
             {
-                if (doc.GetElement(wall.GetTypeId()) is ElementType WallType)
-                    if (WallType.Category.Name != "Walls") return; //filterOut non Walls
+                if (!(doc.GetElement(wall.GetTypeId()) is ElementType WallType)
+                    || WallType.Category.Id.IntegerValue != (int)BuiltInCategory.OST_Walls) return; //filterOut non Walls
             }
 
             var index = TransformIndex.InsertWall(wallId, length_feet, room, useRoomHeight, doc); //insert in wall structure in currect Room instance

@@ -17,7 +17,7 @@ namespace ExcelTest2
             if (famElem != null)
             {
                 cells[(int)FamilyInstanceIndex.id] = famElem.Id.IntegerValue;
-                cells[(int)FamilyInstanceIndex.etage] = doc.GetElement(famElem.LevelId).Name;
+                cells[(int)FamilyInstanceIndex.etage] = doc.GetElement(famElem.LevelId)?.Name;
                 cells[(int)FamilyInstanceIndex.name] = famElem.Name;
                 ElementType eT = doc.GetElement(famElem.GetTypeId()) as ElementType;   // Get element type
                 if (eT != null)
@@ -123,10 +123,10 @@ namespace ExcelTest2
             {
                 cells[0] = "";
                 cells[(int)WallIndex.id] = wall.Id.IntegerValue;
-                if (doc.GetElement(wall.LevelId) != null) cells[(int)WallIndex.etage] = doc.GetElement(wall.LevelId).Name;
+                if (wall.Document.GetElement(wall.LevelId) != null) cells[(int)WallIndex.etage] = wall.Document.GetElement(wall.LevelId).Name;
                 cells[(int)WallIndex.name] = wall.Name;
 
-                ElementType eT = doc.GetElement(wall.GetTypeId()) as ElementType;   // Get element type
+                ElementType eT = wall.Document.GetElement(wall.GetTypeId()) as ElementType;   // Get element type
                 if (eT != null)
                 {
                     cells[(int)WallIndex.type] = eT.get_Parameter(BuiltInParameter.SYMBOL_NAME_PARAM).AsString();   // Get type name
@@ -170,7 +170,7 @@ namespace ExcelTest2
                 cells[0] = "";
                 cells[1] = wallId.IntegerValue;
                 cells[4] = "Unknown Wall";
-                cells[7] = length_feet;
+                cells[7] = length_feet * METER_PER_FEET;
             }
 
             return cells;
@@ -201,7 +201,7 @@ namespace ExcelTest2
             object[] cells = new object[7];
             cells[(int)FurnitureIndex.furniture] = "";
             cells[(int)FurnitureIndex.id] = Fi.Id.IntegerValue;
-            cells[(int)FurnitureIndex.etage] = doc.GetElement(Fi.LevelId).Name;
+            cells[(int)FurnitureIndex.etage] = doc.GetElement(Fi.LevelId)?.Name;
 
             // Get element type
             ElementType eT = doc.GetElement(Fi.GetTypeId()) as ElementType;

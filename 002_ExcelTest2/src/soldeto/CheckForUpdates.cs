@@ -71,9 +71,9 @@ namespace soldeto
 			into.version = numver;
 			into.fullname = filename;
 			string[] numbers = numver.Split(new char[]{'.'});
-			into.major = (numbers.Length > 0) ? int.Parse(numbers[0]) : -1;
-			into.minor = (numbers.Length > 1) ? int.Parse(numbers[1]) : -1;
-			into.second = (numbers.Length > 2) ? int.Parse(numbers[2]) : -1;
+			into.major = (numbers.Length > 0 && int.TryParse(numbers[0], out int major)) ? major : -1;
+			into.minor = (numbers.Length > 1 && int.TryParse(numbers[1], out int minor)) ? minor : -1;
+			into.second = (numbers.Length > 2 && int.TryParse(numbers[2], out int second)) ? second : -1;
 			CheckForUpdates.LLog(string.Format("{0} => maj:{1}, min:{2}, sec:{3}, base:{4}", filename, into.major, into.minor, into.second, into.name));
 			return into;
 		}
@@ -205,6 +205,7 @@ namespace soldeto
 				throw new InvalidOperationException("download file name resolves outside the output folder: [" + file + "]");
 			}
 			var response = await client.GetAsync(file).ConfigureAwait(false);
+			response.EnsureSuccessStatusCode();
 			int Constants_LargeBufferSize = 5000;
 			using (Stream outStream = new FileStream(outFile, FileMode.Create, FileAccess.Write, FileShare.None, Constants_LargeBufferSize, useAsync: true))
 			{
@@ -240,11 +241,13 @@ namespace soldeto
 		}
 		static void threadParseMain(object html)
 		{
-			var wb = new WebBrowser();
-			wb.DocumentText = "SomeText";
-			System.Windows.Forms.HtmlDocument ad = wb.Document.OpenNew(true);
-			ad.Write(((string)html));
-			parseFilesFromDOM_IIS(ad);
+			using (var wb = new WebBrowser())
+			{
+				wb.DocumentText = "SomeText";
+				System.Windows.Forms.HtmlDocument ad = wb.Document.OpenNew(true);
+				ad.Write(((string)html));
+				parseFilesFromDOM_IIS(ad);
+			}
 		}
 
 		static void parseFilesFromDOM_Apache(System.Windows.Forms.HtmlDocument doc)
@@ -296,7 +299,7 @@ namespace soldeto
 					return false;
 				}
 				int updateOK = attemptUpdateImpl_EP(tmpLogger, anyNew.fullname, args, profile, year, app_path);
-				didUpdate = updateOK >= 0;
+				didUpdate = updateOK == 0;
 			}
 			return didUpdate;
 		}

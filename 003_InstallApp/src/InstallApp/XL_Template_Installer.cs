@@ -78,10 +78,12 @@ namespace InstallApp
                 using (Stream writeStream = File.Create(dest))
                 {
                     // Obtain the Embedded Resource File
-                    Stream readStream = Assembly.GetAssembly(typeof(SelectIdInExcel.Properties.Resources)).
-                                       GetManifestResourceStream(resPath);
-                    // Read from the Embedded File and Write to the File Stream
-                    readStream.CopyTo(writeStream);
+                    using (Stream readStream = Assembly.GetAssembly(typeof(SelectIdInExcel.Properties.Resources)).
+                                       GetManifestResourceStream(resPath))
+                    {
+                        // Read from the Embedded File and Write to the File Stream
+                        readStream.CopyTo(writeStream);
+                    }
                 }
                 // The length is read after the using block has closed the stream, so it reflects
                 // the fully written file.

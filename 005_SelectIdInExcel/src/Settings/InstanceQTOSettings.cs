@@ -49,9 +49,9 @@ namespace SelectIdInExcel.Settings
             selectSettingsComboBox.ValueMember = "Value";
             LoadExportProfilesToComboBox();
             // Selecting index 0 runs the selection handler, which fills the controls with the
-            // first profile. At least one profile must be stored, because index 0 on an empty list
-            // throws ArgumentOutOfRangeException.
-            selectSettingsComboBox.SelectedIndex = 0;
+            // first profile. With no profile stored nothing is shown until New adds one.
+            if (selectSettingsComboBox.Items.Count > 0)
+                selectSettingsComboBox.SelectedIndex = 0;
         }
 
         /// <summary>
@@ -450,12 +450,9 @@ namespace SelectIdInExcel.Settings
             {
                 if (sfd.FileName != "")
                 {
-                    // OpenFile creates or truncates the chosen file and the stream is closed right
-                    // away; only its full path is used.
-                    var fileStrem = ((System.IO.FileStream)sfd.OpenFile());
-
-                    string savePath = fileStrem.Name;
-                    fileStrem.Close();
+                    // Only the chosen file's full path is used; the file is not opened, so
+                    // picking the template itself leaves it as it is.
+                    string savePath = Path.GetFullPath(sfd.FileName);
 
                     // File.Copy throws IOException when the source and destination are the same
                     // file, so a copy onto itself is skipped. The comparison is case-insensitive
