@@ -1,5 +1,5 @@
 // Stands in for the MIConvexHull library (not served by NuGet): a small incremental 3D convex hull, own code
-// written from its one caller, CalculateArea's Roof.cs.
+// written from its one caller, CalculateArea's WindowArea.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
