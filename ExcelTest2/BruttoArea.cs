@@ -54,7 +54,7 @@ namespace ExcelTest2
             {
                 LogCrap.LogFront.Log.Information($"getting walls for room #{i++}");
 
-                var roomData = GetRoomInDic(room);
+                GetRoomInDic(room);
                 GetWalls_forRoom(room);
             }
             var doorsAndWindows = GetDoorsAndWindows();
@@ -115,12 +115,12 @@ namespace ExcelTest2
 
                 LogCrap.LogFront.Log.Information($"doorWindow area, m2: {area}");
 
-                foreach (var room in doc.Phases)
+                foreach (var phase in doc.Phases)
                 {
                     try
                     {
-                        var FromRoomData = GetRoomData(doorWindow.get_FromRoom((Phase)room));
-                        if (!FromRoomData.Doors.Any(d => Equals(d.Value[1], doorWindow.Id.IntegerValue))) // once per room, in however many phases
+                        var FromRoomData = GetRoomData(doorWindow.get_FromRoom((Phase)phase));
+                        if (!FromRoomData.Doors.Any(d => Equals(d.Value[(int)FamilyInstanceIndex.id], doorWindow.Id.IntegerValue))) // once per room, in however many phases
                         {
                             FromRoomData.Doors.Add(new KeyValuePair<int, object[]>(0, TransformIndex.TransformFamilyInst(doorWindow, doc)));
                             var openingHostId = doorWindow.Host.Id.IntegerValue;
@@ -132,8 +132,8 @@ namespace ExcelTest2
 
                     try
                     {
-                        var ToRoomData = GetRoomData(doorWindow.get_ToRoom((Phase)room));
-                        if (!ToRoomData.Doors.Any(d => Equals(d.Value[1], doorWindow.Id.IntegerValue))) // once per room, in however many phases
+                        var ToRoomData = GetRoomData(doorWindow.get_ToRoom((Phase)phase));
+                        if (!ToRoomData.Doors.Any(d => Equals(d.Value[(int)FamilyInstanceIndex.id], doorWindow.Id.IntegerValue))) // once per room, in however many phases
                         {
                             ToRoomData.Doors.Add(new KeyValuePair<int, object[]>(0, TransformIndex.TransformFamilyInst(doorWindow, doc)));
                             var openingHostId = doorWindow.Host.Id.IntegerValue;
@@ -151,18 +151,18 @@ namespace ExcelTest2
             return GetRoomInDic(room).Value;
         }
 
-        private bool SubtracktWallArea(RoomData phase, int HostId, double openingArea_m2)
+        private bool SubtracktWallArea(RoomData roomData, int HostId, double openingArea_m2)
         {
             //find wall index
-            if (phase.Walls.Any(e => Convert.ToInt32(e.Value[1]) == HostId))
+            if (roomData.Walls.Any(e => Convert.ToInt32(e.Value[(int)WallIndex.id]) == HostId))
             {
-                var nullDoubleArea = phase.Walls.First(e => Convert.ToInt32(e.Value[1]) == HostId).Value[13] as double?; //wall netto area, might be null
+                var nullDoubleArea = roomData.Walls.First(e => Convert.ToInt32(e.Value[(int)WallIndex.id]) == HostId).Value[(int)WallIndex.nettoArea] as double?; //wall netto area, might be null
                 
                 if (nullDoubleArea != null)
                 {
                     var wallNettoArea = (double)nullDoubleArea - openingArea_m2;
                     LogCrap.LogFront.Log.Information($"brutto {nullDoubleArea} minus opening {openingArea_m2} gives netto {wallNettoArea}");
-                    phase.Walls.First(e => Convert.ToInt32(e.Value[1]) == HostId).Value[13] = wallNettoArea;
+                    roomData.Walls.First(e => Convert.ToInt32(e.Value[(int)WallIndex.id]) == HostId).Value[(int)WallIndex.nettoArea] = wallNettoArea;
                     return true;
                 }
             }
@@ -206,7 +206,6 @@ namespace ExcelTest2
             int count = 1;
             foreach (var item in list)
             {
-                Room room = item.Value.Key;
                     count++;
 
                     var Walls = item.Value.Value.Walls.Select(w => w.Value).ToList();
@@ -236,7 +235,7 @@ namespace ExcelTest2
         private void InsertRowInExcel(object[,] Excel, object[] row, int rowIndex)
         {
             for (int i = 0; i < row.Length; i++)
-                Excel[(int)rowIndex, i] = row[i];
+                Excel[rowIndex, i] = row[i];
         }
 
         public object[,] ConvertListToObjectArray(Dictionary<int, KeyValuePair<Room, RoomData>> list)
@@ -266,7 +265,7 @@ namespace ExcelTest2
             {
                 Room room = mainPart.Value.Key;
                     var roomData = mainPart.Value.Value;
-                    InsertRowInExcel(Excel, TransformIndex.TransformRoom(room), (int)itemsCount);
+                    InsertRowInExcel(Excel, TransformIndex.TransformRoom(room), itemsCount);
                     ExcelStyle["Room"].Add(itemsCount + 1);
                     itemsCount++;
                        
@@ -275,26 +274,26 @@ namespace ExcelTest2
 
                     if (Walls.Count != 0)
                     {
-                        InsertRowInExcel(Excel, TransformIndex.GetWallIndex(), (int)itemsCount);
+                        InsertRowInExcel(Excel, TransformIndex.GetWallIndex(), itemsCount);
                         ExcelStyle["UnderLine"].Add(itemsCount + 1);
                         ExcelStyle["GrayIndexWallDoors"].Add(itemsCount + 1);
                         itemsCount++;
                     }
                     foreach (var innerPart in Walls)
                     {
-                        InsertRowInExcel(Excel, (object[])innerPart, (int)itemsCount);
+                        InsertRowInExcel(Excel, (object[])innerPart, itemsCount);
                         itemsCount++;
                     }
                     if (Doors.Count != 0)
                     {
-                        InsertRowInExcel(Excel, TransformIndex.IndexFamilyInst(), (int)itemsCount);
+                        InsertRowInExcel(Excel, TransformIndex.IndexFamilyInst(), itemsCount);
                         ExcelStyle["UnderLine"].Add(itemsCount + 1);
                         ExcelStyle["GrayIndexWallDoors"].Add(itemsCount + 1);
                         itemsCount++;
                     }
                     foreach (var innerPart in Doors)
                     {
-                        InsertRowInExcel(Excel, (object[])innerPart, (int)itemsCount);
+                        InsertRowInExcel(Excel, (object[])innerPart, itemsCount);
                         itemsCount++;
                     }
 
@@ -397,17 +396,17 @@ namespace ExcelTest2
             var start = 2;
             foreach (int RowIndex in ExcelStyle["Room"])
             {
-                Range aa = oSheet.Rows[(object)RowIndex, Type.Missing];
-                aa.Borders[XlBordersIndex.xlEdgeTop].Weight = 3d;
+                Range roomRow = oSheet.Rows[RowIndex, Type.Missing];
+                roomRow.Borders[XlBordersIndex.xlEdgeTop].Weight = 3d;
                 if (RowIndex == 1)
-                    aa.Interior.Color = System.Drawing.Color.FromArgb(45, 53, 60);
+                    roomRow.Interior.Color = System.Drawing.Color.FromArgb(45, 53, 60);
                 else //Other rows
                 {
-                    aa.Interior.Color = System.Drawing.Color.FromArgb(10, 180, 202); ;
+                    roomRow.Interior.Color = System.Drawing.Color.FromArgb(10, 180, 202);
 
                 }
-                aa.Font.Color = 0xFFFFFF;
-                aa.Font.Bold = true;
+                roomRow.Font.Color = 0xFFFFFF;
+                roomRow.Font.Bold = true;
                 if (start != RowIndex && RowIndex != 1 && RowIndex - start > 1)
                 {
                     Range r = (oSheet.Rows[(start + 1) + ":" + (RowIndex - 1), Type.Missing] as Range);
@@ -423,23 +422,23 @@ namespace ExcelTest2
             foreach (int RowIndex in ExcelStyle["UnderLine"]) //UnderLine in Excel
             {
                 var rangeStr = "A" + RowIndex.ToString() + ":O" + RowIndex.ToString();
-                Range bb = oSheet.Range[rangeStr];
-                bb.Borders[XlBordersIndex.xlEdgeBottom].Weight = 3d;
+                Range underLine = oSheet.Range[rangeStr];
+                underLine.Borders[XlBordersIndex.xlEdgeBottom].Weight = 3d;
             }
             foreach (int RowIndex in ExcelStyle["GrayIndexWallDoors"])
             {
-                Range cc = oSheet.Rows[(object)RowIndex, Type.Missing];
-                cc.Font.Bold = true; ;
+                Range indexRow = oSheet.Rows[RowIndex, Type.Missing];
+                indexRow.Font.Bold = true;
             }
 
             //write picture in cell N (14)
-            Range h = oSheet.Cells[1, 14];
-            h.EntireRow.RowHeight = 54f;
+            Range pictureCell = oSheet.Cells[1, 14];
+            pictureCell.EntireRow.RowHeight = 54f;
 
-            float left = (float)h.Left;
-            float top = (float)h.Top;
+            float left = (float)pictureCell.Left;
+            float top = (float)pictureCell.Top;
 
-            oSheet.Shapes.AddPicture(picturePath, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoCTrue, (float)(left + 50), (float)(top + 5), 63, 33);
+            oSheet.Shapes.AddPicture(picturePath, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoCTrue, left + 50, top + 5, 63, 33);
 
             LogCrap.LogFront.Log.Information("Styling excel done");
         }

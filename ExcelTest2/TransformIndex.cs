@@ -31,7 +31,7 @@ namespace ExcelTest2
                 }
                 // BelvezoArea (opening area)
                 Parameter ajourAreaParameter = famElem.LookupParameter("BelvezoArea");
-                if (ajourAreaParameter != null) cells[(int)FamilyInstanceIndex.area] = ajourAreaParameter.AsDouble() * 0.09290304;
+                if (ajourAreaParameter != null) cells[(int)FamilyInstanceIndex.area] = ajourAreaParameter.AsDouble() * M2_PER_SQFEET;
             }
             return cells;
         }
@@ -69,25 +69,25 @@ namespace ExcelTest2
                 LogCrap.LogFront.Log.Information("Shitty room: " + room.Id.ToString() +" " + e.Message);
             }
             // comments
-            Parameter commentsParameter = (room as Element).LookupParameter("Comments");
+            Parameter commentsParameter = room.LookupParameter("Comments");
             if (commentsParameter != null) cells[(int)RoomIndex.comments] = commentsParameter.AsString();
             // occupancy
-            Parameter occupancyParameter = (room as Element).LookupParameter("Occupancy");
+            Parameter occupancyParameter = room.LookupParameter("Occupancy");
             if (occupancyParameter != null) cells[(int)RoomIndex.occupancy] = occupancyParameter.AsString();
             // department
-            Parameter deptParameter = (room as Element).LookupParameter("Department");
+            Parameter deptParameter = room.LookupParameter("Department");
             if (deptParameter != null) cells[(int)RoomIndex.department] = deptParameter.AsString();
             // base finish
-            Parameter baseFinishParameter = (room as Element).LookupParameter("Base Finish");
+            Parameter baseFinishParameter = room.LookupParameter("Base Finish");
             if (baseFinishParameter != null) cells[(int)RoomIndex.baseFinish] = baseFinishParameter.AsString();
             // ceiling finish
-            Parameter ceilingFinishParameter = (room as Element).LookupParameter("Ceiling Finish");
+            Parameter ceilingFinishParameter = room.LookupParameter("Ceiling Finish");
             if (ceilingFinishParameter != null) cells[(int)RoomIndex.ceilingFinish] = ceilingFinishParameter.AsString();
             // wall finish
-            Parameter wallFinishParameter = (room as Element).LookupParameter("Wall Finish");
+            Parameter wallFinishParameter = room.LookupParameter("Wall Finish");
             if (wallFinishParameter != null) cells[(int)RoomIndex.wallFinish] = wallFinishParameter.AsString();
             // floor finish
-            Parameter floorFinishParameter = (room as Element).LookupParameter("Floor Finish");
+            Parameter floorFinishParameter = room.LookupParameter("Floor Finish");
             if (floorFinishParameter != null) cells[(int)RoomIndex.floorFinish] = floorFinishParameter.AsString();
 
             double area_m2 = room.Area * M2_PER_SQFEET;
@@ -121,7 +121,7 @@ namespace ExcelTest2
             object[] cells = new object[14];
             if (wall != null)
             {
-                cells[0] = "";
+                cells[(int)WallIndex.walls] = "";
                 cells[(int)WallIndex.id] = wall.Id.IntegerValue;
                 if (wall.Document.GetElement(wall.LevelId) != null) cells[(int)WallIndex.etage] = wall.Document.GetElement(wall.LevelId).Name;
                 cells[(int)WallIndex.name] = wall.Name;
@@ -153,7 +153,7 @@ namespace ExcelTest2
                 double height_feet = 0.0;
                 if (useRoomHeight)
                 {
-                    Parameter heightParameter = (room as Element).LookupParameter("Unbounded Height"); // roomHeight is instance param
+                    Parameter heightParameter = room.LookupParameter("Unbounded Height"); // roomHeight is instance param
                     if (heightParameter != null) height_feet = heightParameter.AsDouble();
                 }
                 else
@@ -162,15 +162,15 @@ namespace ExcelTest2
                     if (heightParameter != null) height_feet = heightParameter.AsDouble();
                 }
 
-                double area_m2 = height_feet * length_feet * 0.09290304;
-                cells[(int)WallIndex.bruttoArea] = cells[13] = area_m2;
+                double area_m2 = height_feet * length_feet * M2_PER_SQFEET;
+                cells[(int)WallIndex.bruttoArea] = cells[(int)WallIndex.nettoArea] = area_m2;
             }
             else
             {
-                cells[0] = "";
-                cells[1] = wallId.IntegerValue;
-                cells[4] = "Unknown Wall";
-                cells[7] = length_feet * METER_PER_FEET;
+                cells[(int)WallIndex.walls] = "";
+                cells[(int)WallIndex.id] = wallId.IntegerValue;
+                cells[(int)WallIndex.family] = "Unknown Wall";
+                cells[(int)WallIndex.length] = length_feet * METER_PER_FEET;
             }
 
             return cells;
