@@ -33,11 +33,11 @@ namespace SelectIdInExcel
             
             FilteredElementCollector col = new FilteredElementCollector(doc);
             col.OfCategory(BuiltInCategory.OST_Walls);
-            List<Element> wallLoc = col.ToList();
+            List<Element> walls = col.ToList();
 
-            ICollection<ElementId> navne = new List<ElementId>();
+            ICollection<ElementId> wallIds = new List<ElementId>();
 
-            foreach (Element elem in wallLoc)
+            foreach (Element elem in walls)
             {
                 Wall w = elem as Wall;
                 if (w != null)
@@ -61,21 +61,21 @@ namespace SelectIdInExcel
                     belvezoPara.Set(sqF);
                     LogCrap.LogFront.Log.Information(String.Format("elm input area sqF:{0}",sqF));
                 }
-                navne.Add(elem.Id);
+                wallIds.Add(elem.Id);
 
             }
-            LogCrap.LogFront.Log.Information(String.Format("# wall cat stuff found:{0}", navne.Count()));
+            LogCrap.LogFront.Log.Information(String.Format("# wall cat stuff found:{0}", wallIds.Count()));
 
-            List<Element> eter = new FilteredElementCollector(doc)
+            List<Element> instances = new FilteredElementCollector(doc)
                                           .WhereElementIsNotElementType().ToList();
 
-            LogCrap.LogFront.Log.Information(String.Format("# wall instances found:{0}", eter.Count()));
+            LogCrap.LogFront.Log.Information(String.Format("# wall instances found:{0}", instances.Count()));
 
 
             int count = 0;
             string notFound = "Following elements can't be calculated... \r\n";
 
-            foreach (Element e in eter)
+            foreach (Element e in instances)
             {
 
                 Opening opening = e as Opening;
@@ -108,7 +108,7 @@ namespace SelectIdInExcel
                 count++;
 
                 Parameter subPara = e.LookupParameter(paraName);
-                Parameter winPara = host.LookupParameter(paraName);
+                Parameter hostPara = host.LookupParameter(paraName);
                 if (subPara == null)
                 {
                     continue;
@@ -138,17 +138,16 @@ namespace SelectIdInExcel
                     notFound = notFound + "\r\n";
                     LogCrap.LogFront.Log.Warning("No area found for " + (eName != null ? eName.AsValueString() : "") + " " + e.Id.ToString());
                 }
-                if (winPara != null)
+                if (hostPara != null)
                 {
-                    if (winPara.IsReadOnly)
+                    if (hostPara.IsReadOnly)
                     {
                         continue;
                     }
-                    double brutto = winPara.AsDouble();
-                    double radOpening = val;
-                    LogCrap.LogFront.Log.Information(String.Format("adding sqF:{0} to brutto:{1}", radOpening,brutto)); ;
-                    brutto = brutto + radOpening;
-                    winPara.Set(brutto);
+                    double brutto = hostPara.AsDouble();
+                    LogCrap.LogFront.Log.Information(String.Format("adding sqF:{0} to brutto:{1}", val,brutto));
+                    brutto = brutto + val;
+                    hostPara.Set(brutto);
                 }
             }
             LogCrap.LogFront.Log.Information(String.Format("Wall count:{0}", count));

@@ -80,15 +80,15 @@ namespace SelectIdInExcel
                 Autodesk.Revit.DB.Element e = doc.GetElement(elId);
                 if (e != null)
                 {
-                    ElementType element = null;
+                    ElementType elementType = null;
                     if (e is ElementType)
                     {
-                        element = (ElementType)e;
+                        elementType = (ElementType)e;
                         e = null;
                     }
                     else
                     {
-                        element = doc.GetElement(e.GetTypeId()) as ElementType;
+                        elementType = doc.GetElement(e.GetTypeId()) as ElementType;
 
                     }
                     for (int i = 0; i < parameters.Count; i++)
@@ -108,14 +108,14 @@ namespace SelectIdInExcel
                         }
                         else
                         {
-                            if (element == null)
+                            if (elementType == null)
                             {
                                 data[j, i] = "Type not found";
                                 continue;
                             }
                             else
                             {
-                                usedElement = element;
+                                usedElement = elementType;
                             }
                         }
 
@@ -261,20 +261,20 @@ namespace SelectIdInExcel
 
                 excelApp.ScreenUpdating = false;
 
-                Excel.Range startRange = (Excel.Range)workSheet.Cells[1, 1];
+                Excel.Range headerStartRange = (Excel.Range)workSheet.Cells[1, 1];
 
-                Excel.Range HeaderStartRange = (Excel.Range)workSheet.Cells[9, 2];
-                Excel.Range startRange2 = (Excel.Range)workSheet.Cells[11, 1];
-                Excel.Range endRange2 = (Excel.Range)workSheet.Cells[data.GetLength(0) + 10, data.GetLength(1)];
+                Excel.Range headerEndRange = (Excel.Range)workSheet.Cells[9, 2];
+                Excel.Range dataStartRange = (Excel.Range)workSheet.Cells[11, 1];
+                Excel.Range dataEndRange = (Excel.Range)workSheet.Cells[data.GetLength(0) + 10, data.GetLength(1)];
 
-                Excel.Range range = workSheet.Range[startRange, HeaderStartRange];
-                Excel.Range range2 = workSheet.Range[startRange2, endRange2];
+                Excel.Range headerRange = workSheet.Range[headerStartRange, headerEndRange];
+                Excel.Range dataRange = workSheet.Range[dataStartRange, dataEndRange];
 
-                range.Value2 = headerData;
-                range2.Value2 = data;
+                headerRange.Value2 = headerData;
+                dataRange.Value2 = data;
 
-                range.Columns.AutoFit();
-                range2.Columns.AutoFit();
+                headerRange.Columns.AutoFit();
+                dataRange.Columns.AutoFit();
 
 
                 excelApp.ScreenUpdating = true;

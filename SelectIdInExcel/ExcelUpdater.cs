@@ -56,8 +56,8 @@ namespace SelectIdInExcel
                             Excel.XlReferenceStyle.xlA1,
                             Type.Missing,
                             Type.Missing); //workaround for localization, must use english syntax here.
-                string[] nm = a.ActiveUIDocument.Selection.GetElementIds().Select(e => e.ToString()).ToArray();
-                var revitSel = string.Join(",", nm);
+                string[] selectedIds = a.ActiveUIDocument.Selection.GetElementIds().Select(e => e.ToString()).ToArray();
+                var revitSel = string.Join(",", selectedIds);
                 LogCrap.LogFront.Log.Information("setRangeAndSelection range:" + range + ", revitSel:" + revitSel+"\n");
                 setRangeAndSelection(range, revitSel);
                 Marshal.FinalReleaseComObject(excelApp);
@@ -136,7 +136,7 @@ namespace SelectIdInExcel
 
         private bool IsValidValue(List<Element> elems, string value)
         {
-            var eleParams = AppSettings.GetSettings().Type2Parameters;
+            var typeParams = AppSettings.GetSettings().Type2Parameters;
             var insParams = AppSettings.GetSettings().Instance2Parameters;
             foreach (var elem in elems)
             {
@@ -150,13 +150,13 @@ namespace SelectIdInExcel
                     }
                 }
                 if (AppSettings.GetSettings().TypeName && elem.get_Parameter(BuiltInParameter.ELEM_TYPE_PARAM)?.AsValueString() == value) { return true; }
-                Element e1 = doc.GetElement(elem.GetTypeId());
-                if (e1 != null)
+                Element elemType = doc.GetElement(elem.GetTypeId());
+                if (elemType != null)
                 {
-                    if(AppSettings.GetSettings().FamilyName && e1 != null && e1.Category != null && e1.Category.Name == value) { return true; }
-                    foreach(var eleParam in eleParams)
+                    if(AppSettings.GetSettings().FamilyName && elemType != null && elemType.Category != null && elemType.Category.Name == value) { return true; }
+                    foreach(var typeParam in typeParams)
                     {
-                        var parameter = e1.LookupParameter(eleParam);
+                        var parameter = elemType.LookupParameter(typeParam);
                         if (parameter != null)
                         {
                             if (parameter.AsString() == value || parameter.AsValueString() == value) { return true; }
@@ -372,7 +372,7 @@ namespace SelectIdInExcel
                 }
             }
             List<ElementId> SelectionSet = new List<ElementId>();
-            IEnumerable<ElementId> idsFromExcel = null; ;
+            IEnumerable<ElementId> idsFromExcel = null;
             if (AppSettings.GetSettings().ID)
             {
                 idsFromExcel = getIdsFromExcel(Selection);
@@ -479,21 +479,21 @@ namespace SelectIdInExcel
             IList<Element> instEles = new FilteredElementCollector(doc).WhereElementIsNotElementType().WhereElementIsViewIndependent().ToElements();
 
             var typeParams = AppSettings.GetSettings().TypeParameters.Where(e => Regex.IsMatch(value, e.Value, RegexOptions.IgnoreCase)).ToList();
-            foreach (var elem1 in typEles)
+            foreach (var typeElem in typEles)
             {
-                if (AppSettings.GetSettings().TypeName && elem1.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_NAME)?.AsString() == value)
+                if (AppSettings.GetSettings().TypeName && typeElem.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_NAME)?.AsString() == value)
                 {
-                    var e = instEles.Where(e1 => e1.GetTypeId().Equals(elem1.Id));
+                    var e = instEles.Where(e1 => e1.GetTypeId().Equals(typeElem.Id));
                     typeEleIds.AddRange(e.Select(e1 => e1.Id));
                 }
                 if (AppSettings.GetSettings().FamilyName)
                 {
-                    var typeParameter = elem1 as ElementType;
-                    if (typeParameter != null)
+                    var elementType = typeElem as ElementType;
+                    if (elementType != null)
                     {
-                        if (typeParameter.Category != null && typeParameter.Category.Name == value)
+                        if (elementType.Category != null && elementType.Category.Name == value)
                         {
-                            var e = instEles.Where(e1 => e1.GetTypeId().Equals(elem1.Id));
+                            var e = instEles.Where(e1 => e1.GetTypeId().Equals(typeElem.Id));
                             typeEleIds.AddRange(e.Select(e1 => e1.Id));
                         }
                     }
@@ -504,12 +504,12 @@ namespace SelectIdInExcel
                 }
                 foreach (var parameter in typeParams)
                 {
-                    var instParam = elem1.LookupParameter(parameter.Key);
-                    if (instParam != null)
+                    var typeParam = typeElem.LookupParameter(parameter.Key);
+                    if (typeParam != null)
                     {
-                        if (instParam.AsString() == value || instParam.AsValueString() == value)
+                        if (typeParam.AsString() == value || typeParam.AsValueString() == value)
                         {
-                            var e = instEles.Where(e1 => e1.GetTypeId().Equals(elem1.Id));
+                            var e = instEles.Where(e1 => e1.GetTypeId().Equals(typeElem.Id));
                             typeEleIds.AddRange(e.Select(e1 => e1.Id));
                         }
                     }

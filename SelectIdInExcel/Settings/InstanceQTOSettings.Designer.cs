@@ -33,7 +33,7 @@ namespace SelectIdInExcel.Settings
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(InstanceQTOSettings));
             this.browseTemplateButton = new System.Windows.Forms.Button();
             this.label4 = new System.Windows.Forms.Label();
-            this.textBox2 = new System.Windows.Forms.TextBox();
+            this.templatePathTextBox = new System.Windows.Forms.TextBox();
             this.label3 = new System.Windows.Forms.Label();
             this.exportNameTextBox = new System.Windows.Forms.TextBox();
             this.ParaName = ((System.Windows.Forms.ColumnHeader)(new System.Windows.Forms.ColumnHeader()));
@@ -72,12 +72,12 @@ namespace SelectIdInExcel.Settings
             this.label4.TabIndex = 15;
             this.label4.Text = "Excel template";
             // 
-            // textBox2
+            // templatePathTextBox
             // 
-            this.textBox2.Location = new System.Drawing.Point(137, 64);
-            this.textBox2.Name = "textBox2";
-            this.textBox2.Size = new System.Drawing.Size(213, 22);
-            this.textBox2.TabIndex = 14;
+            this.templatePathTextBox.Location = new System.Drawing.Point(137, 64);
+            this.templatePathTextBox.Name = "templatePathTextBox";
+            this.templatePathTextBox.Size = new System.Drawing.Size(213, 22);
+            this.templatePathTextBox.TabIndex = 14;
             // 
             // label3
             // 
@@ -264,7 +264,7 @@ namespace SelectIdInExcel.Settings
             this.Controls.Add(this.addParamButton);
             this.Controls.Add(this.browseTemplateButton);
             this.Controls.Add(this.label4);
-            this.Controls.Add(this.textBox2);
+            this.Controls.Add(this.templatePathTextBox);
             this.Controls.Add(this.label3);
             this.Controls.Add(this.exportNameTextBox);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
@@ -278,7 +278,7 @@ namespace SelectIdInExcel.Settings
         #endregion
         private Button browseTemplateButton;
         private Label label4;
-        private TextBox textBox2;
+        private TextBox templatePathTextBox;
         private Label label3;
         private TextBox exportNameTextBox;
         private MyListView settingsListView;

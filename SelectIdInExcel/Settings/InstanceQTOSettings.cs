@@ -67,7 +67,7 @@ namespace SelectIdInExcel.Settings
                 // Writes the controls back into the profile that was on screen before the switch,
                 // so edits carry over without pressing Save.
                 var exportProfile = AppSettings.GetSettings().ExportToExcelProfiles.First(p => p.ID == shownExportProfile);
-                exportProfile.TemplatePath = textBox2.Text;
+                exportProfile.TemplatePath = templatePathTextBox.Text;
                 exportProfile.Name = exportNameTextBox.Text;
                 SaveParameters(exportProfile);
             }
@@ -83,7 +83,7 @@ namespace SelectIdInExcel.Settings
             // profile.
             shownExportProfile = selectedExportProfileID;
             exportNameTextBox.Text = selectedExportProfile.Name;
-            textBox2.Text = selectedExportProfile.TemplatePath;
+            templatePathTextBox.Text = selectedExportProfile.TemplatePath;
             LoadParameters(selectedExportProfile.Parameters);
             // Clearing the selection runs this handler again. The save block then writes the
             // values just loaded back into the same profile, and the null check ends that nested
@@ -236,7 +236,7 @@ namespace SelectIdInExcel.Settings
         {
             AddParameter selectParameterFrom;
             if (lastElemId != null)
-                selectParameterFrom = new AddParameter(GetApp(), int.Parse(lastElemId.ToString()));
+                selectParameterFrom = new AddParameter(GetApp(), lastElemId.Value);
             else if (app.ActiveUIDocument.Selection.GetElementIds().Count > 0)
                 selectParameterFrom = new AddParameter(GetApp(), app.ActiveUIDocument.Selection.GetElementIds().First().IntegerValue);
             else
@@ -296,7 +296,7 @@ namespace SelectIdInExcel.Settings
             if (op.ShowDialog() == DialogResult.OK)
             {
                 //Get the path of specified file
-                textBox2.Text = op.FileName;
+                templatePathTextBox.Text = op.FileName;
             }
         }
 
@@ -321,7 +321,7 @@ namespace SelectIdInExcel.Settings
             if (shownExportProfile != Guid.Empty)
             {
                 var exportProfile = AppSettings.GetSettings().ExportToExcelProfiles.First(p => p.ID == shownExportProfile);
-                exportProfile.TemplatePath = textBox2.Text;
+                exportProfile.TemplatePath = templatePathTextBox.Text;
                 exportProfile.Name = exportNameTextBox.Text;
                 SaveParameters(exportProfile);
             }
@@ -438,7 +438,7 @@ namespace SelectIdInExcel.Settings
                 RestoreDirectory = true
             };
 
-            var fullFilePath = textBox2.Text;
+            var fullFilePath = templatePathTextBox.Text;
             // Check if the file exists.
             if (!File.Exists(fullFilePath))
             {
@@ -465,7 +465,7 @@ namespace SelectIdInExcel.Settings
                     File.Copy(fullFilePath, savePath, true);
 
                     // Points the profile at the new copy once the controls are saved.
-                    textBox2.Text = savePath;
+                    templatePathTextBox.Text = savePath;
                 }
             }
         }
@@ -481,10 +481,10 @@ namespace SelectIdInExcel.Settings
                 // Suppresses Excel prompts during the open and the save-as, and is turned back on
                 // before the window is shown.
                 oXLApp.DisplayAlerts = false;
-                var oWB = oXLApp.Workbooks.Open(textBox2.Text);
+                var oWB = oXLApp.Workbooks.Open(templatePathTextBox.Text);
 
                 //If a template that is a type Work book is selected a popup will appear asking me save it as template
-                var filePath = Path.Combine(Path.GetDirectoryName(textBox2.Text), Path.GetFileNameWithoutExtension(textBox2.Text));
+                var filePath = Path.Combine(Path.GetDirectoryName(templatePathTextBox.Text), Path.GetFileNameWithoutExtension(templatePathTextBox.Text));
                 // Saves the workbook as an Open XML template beside the original under the same
                 // base name. The file format passed here decides the file type, because the path
                 // has no extension.

@@ -1,5 +1,5 @@
 /*
- * Issue 7: the export settings form (InstanceQTOSettings) as CmdInstanceSettings creates it.
+ * The export settings form (InstanceQTOSettings) as CmdInstanceSettings creates it.
  */
 using System;
 using System.Collections.Generic;
@@ -117,7 +117,7 @@ namespace QtoTests
         {
             var template = System.IO.Path.Combine(Dialogs.Home, "Own.xltx");
             System.IO.File.WriteAllText(template, "own template");
-            ((TextBox)My("textBox2")).Text = template;
+            ((TextBox)My("templatePathTextBox")).Text = template;
             IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(d => new[] { d }.Concat(All(d)));
             Dialogs.Answer<Form>(save =>
             {
