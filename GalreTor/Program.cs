@@ -28,9 +28,7 @@ namespace GalreTor
         public static void Log(string msg)
         {
             var logString = $"{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")} {msg}";
-            var streamString = logString + "\n";
-
-            File.AppendAllText(logFile, streamString);
+            File.AppendAllText(logFile, logString + "\n");
             Console.WriteLine(logString);
         }
 
@@ -41,10 +39,10 @@ namespace GalreTor
                 Log($"no common addin folder: {addinPathCommon}");
                 return;
             }
-            var w = Directory.GetDirectories(addinPathCommon)
+            var oldManifestDirs = Directory.GetDirectories(addinPathCommon)
                 .Where(d => SupportVersions.Contains(new DirectoryInfo(d).Name))
                 .Where(f => File.Exists(Path.Combine(f, "BelvezoQTO.addin")));
-            foreach (var version in w)
+            foreach (var version in oldManifestDirs)
             {
                 var bad = Path.Combine(version, "BelvezoQTO.addin");
                 Log($"killing old belvezoQto.file. {bad}");

@@ -39,11 +39,9 @@ namespace InstallApp
             string fullMsg = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + msg;
             // Only the file copy gets the newline appended, because Console.WriteLine adds its
             // own.
-            string msg2 = fullMsg + "\n";
-
             // AppendAllText creates the log file on the first call and appends to it on every
             // later call.
-            File.AppendAllText(Program.logFile, msg2);
+            File.AppendAllText(Program.logFile, fullMsg + "\n");
             Console.WriteLine(fullMsg);
         }
 

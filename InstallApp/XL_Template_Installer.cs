@@ -21,7 +21,7 @@ namespace InstallApp
         {
             // SpecialFolder.Personal maps to the user's Documents folder, and both the check and
             // the install build their paths from this one method.
-            var templatesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), $"BelvezoQTO\\Templates");
+            var templatesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "BelvezoQTO\\Templates");
             return templatesPath;
         }
 

@@ -288,12 +288,12 @@ namespace soldeto
 			string[] args = new string[]{};
 			string productName = "belvezo_qto";
 			string profile = "releases"; //pick what profile to use on server
-			SLogger2 tmpLogger = new SLogger2();
+			ConsoleLogger tmpLogger = new ConsoleLogger();
 			MyFileVersion anyNew = checkForUpdates_EP(tmpLogger, curVersion, productName, args, profile, year, app_path);
 			bool didUpdate = false; //false if not updating (no newer release, or user cancel)
 			if(anyNew != null)
 			{
-				bool doUpdate = doYouWantToUpdate2(curVersion, anyNew);
+				bool doUpdate = doYouWantToUpdate(curVersion, anyNew);
 				if(!doUpdate)
 				{
 					return false;
@@ -303,7 +303,7 @@ namespace soldeto
 			}
 			return didUpdate;
 		}
-		private static bool doYouWantToUpdate2(Version curVersion, MyFileVersion anyNew)
+		private static bool doYouWantToUpdate(Version curVersion, MyFileVersion anyNew)
 		{
 			string caption = "Example Software, version upgrade available";
 			string message = "There is a newer version available: " + anyNew.version + ".\n" + 
@@ -312,7 +312,7 @@ namespace soldeto
 			bool doUpdate = (MessageBox.Show(message, caption, System.Windows.Forms.MessageBoxButtons.OKCancel) == DialogResult.OK);	
 			return doUpdate;
 		}
-		class SLogger2 : ILog
+		class ConsoleLogger : ILog
 		{
 			public void doLog(string s)
 			{
