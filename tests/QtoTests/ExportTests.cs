@@ -1,5 +1,5 @@
 /*
- * Issue 6: exporting the selected elements by an export profile (CmdExportToExcel), and the
+ * Exporting the selected elements by an export profile (CmdExportToExcel), and the
  * settings file the profiles live in (AppSettings).
  */
 using System;
