@@ -287,8 +287,8 @@ namespace SelectIdInExcel
             {
                 LogCrap.LogFront.Log.Warning(String.Format("(?) {0}", e));
                 TaskDialog.Show("Excel Fejl", e.ToString());
-                Forms.FrmMessageDialog fr = new Forms.FrmMessageDialog("Excel is busy, and can't communicate with Revit.", null);
-                fr.ShowDialog();
+                Forms.FrmMessageDialog dialog = new Forms.FrmMessageDialog("Excel is busy, and can't communicate with Revit.", null);
+                dialog.ShowDialog();
             }
 
         }

@@ -244,9 +244,9 @@ namespace soldeto
 			using (var wb = new WebBrowser())
 			{
 				wb.DocumentText = "SomeText";
-				System.Windows.Forms.HtmlDocument ad = wb.Document.OpenNew(true);
-				ad.Write(((string)html));
-				parseFilesFromDOM_IIS(ad);
+				System.Windows.Forms.HtmlDocument htmlDoc = wb.Document.OpenNew(true);
+				htmlDoc.Write(((string)html));
+				parseFilesFromDOM_IIS(htmlDoc);
 			}
 		}
 
